@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEditor;
+using PixelLiner.PixelLinerLib;
+
+namespace PixelLiner.PixelLinerLib
+{
+	[CustomEditor(typeof(BasicAnimator))]
+	public class BasicAnimatorEditor : Editor
+	{
+		public override void OnInspectorGUI ()
+		{
+			BasicAnimator targetS = target as BasicAnimator;
+
+			// Only this field is drawn. The default inspector is replaced.
+			targetS.firstAnimName = EditorGUILayout.TextField ("First Anim Title", targetS.firstAnimName);
+		}
+	}
+}
