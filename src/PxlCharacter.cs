@@ -210,9 +210,9 @@ namespace PixelLiner
         /// <returns></returns>
         public PxlPose getPose(int i)
         {
-            // X.BTW is given 0, i and the array length; out-of-range indices return null instead
+            // MathUtil.IsBetween is given 0, i and the array length; out-of-range indices return null instead
             // of throwing.
-            return X.BTW(0, i, APose.Length) ? APose[i] : null;
+            return MathUtil.IsBetween(0, i, APose.Length) ? APose[i] : null;
         }
 
         public PxlPose getPoseByName(string s)

@@ -136,6 +136,8 @@ namespace PixelLiner
                 }
             }
 
+            // The size comes from the colour texture, as set_I takes it from an atlas.
+            get_input_wh(ref width, ref height);
             // Only images of a raster type that hold at least one texture are added to the
             // character.
             if (valid) pChar.assignImage(this);

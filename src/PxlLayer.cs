@@ -58,7 +58,7 @@ namespace PixelLiner {
 			name		= Ba.readString();
 			// Integer division happens before clamping, so a stored 5000 gives 50 and a stored 150
 			// gives 1, not 1.5.
-			alpha		= X.MMX( 0, Ba.readShort() /100, 100);
+			alpha		= MathUtil.Clamp( 0, Ba.readShort() /100, 100);
 			// Offsets are stored in tenths of a pixel: a stored 125 becomes 12.5.
 			x			= Ba.readShort() / 10f;
 			y			= Ba.readShort() / 10f;
@@ -230,9 +230,9 @@ namespace PixelLiner {
 
 			}else{
 				if(!append_after ){
-					X.pushA< Vector3>( ref AP, Dest.vertices);
-					X.pushA< Vector2>( ref AUv, Dest.uv);
-					X.pushA< int>( ref AT, Dest.triangles);
+					MathUtil.pushA< Vector3>( ref AP, Dest.vertices);
+					MathUtil.pushA< Vector2>( ref AUv, Dest.uv);
+					MathUtil.pushA< int>( ref AT, Dest.triangles);
 					int j = AT.Length;
 					// The first six entries are the new quad's; every older index moves up by the
 					// four vertices put before it.
@@ -245,9 +245,9 @@ namespace PixelLiner {
 					Vector3[] Ap	= Dest.vertices;
 					Vector2[] Auv	= Dest.uv;
 					int[] At		= Dest.triangles;
-					X.pushA< Vector3>( ref Ap, AP);
-					X.pushA< Vector2>( ref Auv, AUv);
-					X.pushA< int>( ref At, AT);
+					MathUtil.pushA< Vector3>( ref Ap, AP);
+					MathUtil.pushA< Vector2>( ref Auv, AUv);
+					MathUtil.pushA< int>( ref At, AT);
 					Dest.vertices	= Ap;
 					Dest.uv = Auv;
 					Dest.triangles = At;
@@ -277,7 +277,7 @@ namespace PixelLiner {
 			// Stored y grows upward in the file but is negated here, and rotation is converted
 			// from radians with its sign reversed.
 			return Matrix4x4.Translate( new Vector3( this.x/pChar.pixelsPerUnit, -this.y/pChar.pixelsPerUnit)) *
-				Matrix4x4.Rotate( Quaternion.Euler( 0,0, -(this.rotR/X.PI *180))) *
+				Matrix4x4.Rotate( Quaternion.Euler( 0,0, -(this.rotR/MathUtil.PI *180))) *
 				Matrix4x4.Scale( new Vector3( this.zmx, this.zmy, 1));
 		}
 

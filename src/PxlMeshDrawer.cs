@@ -66,7 +66,7 @@ namespace PixelLiner {
 					PxlLayer Ln		= F.getLayer( li);
 					if( li == 0) {
 						// Only the first layer's input size is used for every layer of the frame.
-						Ln.Img.get_input_wh(out layerw, out layerh);
+						Ln.Img.get_input_wh(ref layerw, ref layerh);
 					}
 
 					// A zero size from the first layer skips all layers, leaving an empty mesh.
@@ -214,7 +214,7 @@ namespace PixelLiner {
 				float ppu		= this.SourceFrame.pChar.pixelsPerUnit;
 
 				Matrix4x4 Mtrx	= Matrix4x4.Scale( new Vector3( scalex, scaley, 1));
-				if(rotR != 0) Mtrx = Matrix4x4.Rotate( Quaternion.Euler( 0,0, rotR/X.PI *180)) * Mtrx;
+				if(rotR != 0) Mtrx = Matrix4x4.Rotate( Quaternion.Euler( 0,0, rotR/MathUtil.PI *180)) * Mtrx;
 				// The translation is in world units while RectBL divides the size by ppu itself.
 				Mtrx = Matrix4x4.Translate( new Vector3( x/ppu, y/ppu)) * Mtrx;
 

@@ -147,7 +147,7 @@ namespace PixelLiner {
 			if(Aframe_snd != null) Array.Resize< string>( ref Aframe_snd, fc);
 
 			// loop_to is clamped to the last loaded frame; with no frames it becomes -1.
-			loop_to	= X.Mn( fc-1, loop_to);
+			loop_to	= MathUtil.Min( fc-1, loop_to);
 
 			return (fc>0);
 		}

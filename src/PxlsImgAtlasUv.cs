@@ -66,15 +66,15 @@ namespace PixelLiner
 		/// Grows the box by extend_pixel on every side before testing the point.
 		/// </summary>
 		public bool isin(int _px, int _py) {
-			return X.BTW((float)(this.x - this.extend_pixel), (float)_px, (float)(this.x + this.width + this.extend_pixel)) && X.BTW((float)(this.y - this.extend_pixel), (float)_py, (float)(this.y + this.height + this.extend_pixel));
+			return MathUtil.IsBetween((float)(this.x - this.extend_pixel), (float)_px, (float)(this.x + this.width + this.extend_pixel)) && MathUtil.IsBetween((float)(this.y - this.extend_pixel), (float)_py, (float)(this.y + this.height + this.extend_pixel));
 		}
 
 		public bool isCovering(PxlsImgAtlasUv D, float _extend = 0f) {
-			return X.isCovering((float)this.x, (float)this.right, (float)D.x, (float)D.right, _extend) && X.isCovering((float)this.y, (float)this.bottom, (float)D.y, (float)D.bottom, _extend);
+			return MathUtil.isCovering((float)this.x, (float)this.right, (float)D.x, (float)D.right, _extend) && MathUtil.isCovering((float)this.y, (float)this.bottom, (float)D.y, (float)D.bottom, _extend);
 		}
 
 		public bool isContaining(PxlsImgAtlasUv D, float _extend = 0f) {
-			return X.isContaining((float)this.x, (float)this.right, (float)D.x, (float)D.right, _extend) && X.isContaining((float)this.y, (float)this.bottom, (float)D.y, (float)D.bottom, _extend);
+			return MathUtil.isContaining((float)this.x, (float)this.right, (float)D.x, (float)D.right, _extend) && MathUtil.isContaining((float)this.y, (float)this.bottom, (float)D.y, (float)D.bottom, _extend);
 		}
 	}
 
