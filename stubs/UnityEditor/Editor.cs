@@ -31,10 +31,7 @@ namespace UnityEditor
 
 	public enum MessageType
 	{
-		None,
-		Info,
-		Warning,
-		Error
+		Warning
 	}
 
 	public static class EditorGUILayout

@@ -113,8 +113,7 @@ namespace UnityEngine
 
 	public enum SpriteMeshType
 	{
-		FullRect,
-		Tight
+		FullRect
 	}
 
 	public class Sprite : Object
