@@ -88,6 +88,7 @@ namespace UnityEngine
 			{
 				Rigidbody2D Body = G.GetComponent<Rigidbody2D>();
 				if (!G.active || Body == null) continue;
+				bool boxed = G.GetComponent<BoxCollider2D>() != null;
 				Body.velocity.y -= 9.81f * dt;
 				Vector3 p = G.transform.position;
 				p.x += Body.velocity.x * dt;
@@ -95,7 +96,7 @@ namespace UnityEngine
 				Vector3 size = G.transform.localScale;
 				foreach (GameObject Other in objects)
 				{
-					if (G.GetComponent<BoxCollider2D>() == null || Other.GetComponent<BoxCollider2D>() == null || Other.GetComponent<Rigidbody2D>() != null || !Other.active) continue;
+					if (!boxed || Other.GetComponent<BoxCollider2D>() == null || Other.GetComponent<Rigidbody2D>() != null || !Other.active) continue;
 					Vector3 q = Other.transform.position, qsize = Other.transform.localScale;
 					float top = q.y + qsize.y / 2;
 					if (Math.Abs(p.x - q.x) < (size.x + qsize.x) / 2 && Body.velocity.y <= 0 && p.y > q.y && p.y - size.y / 2 <= top)
