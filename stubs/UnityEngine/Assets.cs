@@ -22,7 +22,7 @@ namespace UnityEngine
 
 	public enum TextureFormat
 	{
-		ARGB32 = 5
+		ARGB32
 	}
 
 	public enum FilterMode

@@ -126,9 +126,9 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		A = 97,
-		D = 100,
-		W = 119
+		A,
+		D,
+		W
 	}
 
 	/// <summary>

@@ -56,7 +56,7 @@ namespace UnityEngine
 		{
 			foreach (RequireComponent R in type.GetCustomAttributes<RequireComponent>(true))
 			{
-				if (this.GetComponent(R.m_Type0) == null) this.AddComponent(R.m_Type0);
+				if (this.GetComponent(R.requiredComponent) == null) this.AddComponent(R.requiredComponent);
 			}
 			Component C = (Component)Activator.CreateInstance(type, true);
 			C.gameObject = this;
@@ -150,11 +150,11 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class RequireComponent : Attribute
 	{
-		public Type m_Type0;
+		public Type requiredComponent;
 
 		public RequireComponent(Type requiredComponent)
 		{
-			this.m_Type0 = requiredComponent;
+			this.requiredComponent = requiredComponent;
 		}
 	}
 }
