@@ -38,10 +38,10 @@ public class MyCharacter : MonoBehaviour
 		Vector2 velo = this.TargetRigidBody.velocity;
 		if (this.isRightOn() || this.isLeftOn())
         {
-            // While both keys are held, a fresh press (±2) wins over the older key, so the newest
-            // direction is kept.
-            if (this.isRightOn() && this.move_aim != -2) this.move_aim = 1;
-            if (this.isLeftOn() && this.move_aim != 2) this.move_aim = -1;
+            // While both keys are held, a fresh press (±2) wins over the older key and stays until
+            // its key is released, so the newest direction is kept.
+            if (this.isRightOn() && this.move_aim != -2 && this.move_aim != 2) this.move_aim = 1;
+            if (this.isLeftOn() && this.move_aim != 2 && this.move_aim != -2) this.move_aim = -1;
         } else this.move_aim = 0;
         if (this.isRightPushDown()) this.move_aim = 2;
         if (this.isLeftPushDown()) this.move_aim = -2;

@@ -1,5 +1,7 @@
 using UnityEngine;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 using System;
 using PixelLiner.PixelLinerLib;
 
@@ -161,7 +163,8 @@ namespace PixelLiner
 		/// </summary>
 		public void setAim (int aim, int restart_anim = -1)
 		{
-			if (aim == (int)pose_aim && restart_anim <= 0)
+			// Returns only when the current pose already plays this aim's sequence.
+			if (aim == (int)pose_aim && restart_anim <= 0 && (pPose == null || pPose.getSequence (aim) == pSq))
 				return;
 			
 			pose_aim = (AIM)aim;
@@ -260,9 +263,10 @@ namespace PixelLiner
 
 		public virtual Material prepareMaterial (ref Material Mtr, Texture TargetTexture)
 		{
-			if (Mtr == null)
+			if (Mtr == null) {
 				Mtr = new Material (Shader.Find (shader_default));
-			else
+				Mtr.SetColor ("_Color", ColorForMaterial);
+			} else
 				Mtr.mainTexture = TargetTexture;
 			return Mtr;
 		}
@@ -420,7 +424,7 @@ namespace PixelLiner
 				if (value) {
 					pose_jump_flag = (pose_jump_flag >= 0) ? 1 : 2;
 				} else
-					pose_jump_flag = (pose_jump_flag < 2) ? 0 : -2;
+					pose_jump_flag = (pose_jump_flag < 2 && pose_jump_flag > -2) ? 0 : -2;
 			}
 			get {
 				return pose_jump_flag > 0;
@@ -446,12 +450,16 @@ namespace PixelLiner
 		}
 	}
 
+#if UNITY_EDITOR
 	[CustomEditor(typeof(PxlCharaAnimator))]
 	public class PxlCharaAnimatorEditor : Editor
 	{
 		public override void OnInspectorGUI ()
 		{
 			PxlCharaAnimator targetS = target as PxlCharaAnimator;
+			// Recorded before the fields write back, so an edit can be undone and marks the object
+			// dirty to be saved.
+			Undo.RecordObject (targetS, "Edit PxlCharaAnimator");
 			targetS.chara_title = EditorGUILayout.TextField ("CharacterTitle", targetS.chara_title);
 			targetS.pose_title = EditorGUILayout.TextField ("PoseTitle", targetS.pose_title);
 			targetS.pose_aim = (AIM)EditorGUILayout.Popup ("Default Aim", (int)targetS.pose_aim, AimNames.Astring);
@@ -476,4 +484,5 @@ namespace PixelLiner
 			}
 		}
 	}
+#endif
 }

@@ -324,6 +324,9 @@ namespace PixelLiner
         public void Destroy()
         {
             VecData = null;
+            // I and P are made from the file's bytes, so they are this image's own to destroy.
+            if (I != null) Object.Destroy(I);
+            if (P != null) Object.Destroy(P);
             I = P = null;
         }
 

@@ -101,8 +101,9 @@ namespace PixelLiner {
 				Ms.uv				= AMeshUv;
 				Ms.colors32		= Acolor;
 				Ms.triangles	= Atriangle;
-				// A new offset shifts the freshly built vertices by the difference; the stored
-				// offset always describes the current vertex positions.
+				// The freshly built vertices sit at offset 0, so the whole offset is applied to them;
+				// the stored offset always describes the current vertex positions.
+				offsetx = offsety = 0;
 				if(offset_pixel_x!=offsetx || offset_pixel_y!=offsety) {
 					Offset( offset_pixel_x, offset_pixel_y);
 				}else {

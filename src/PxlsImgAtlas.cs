@@ -82,7 +82,7 @@ namespace PixelLiner
 		/// </summary>
 		public void assignPxlImage()
 		{
-			if (this.Apos.Length == 0 || this.pChar == null || this.Image == null)
+			if (this.Apos == null || this.Apos.Length == 0 || this.pChar == null || this.Image == null)
 			{
 				return;
 			}

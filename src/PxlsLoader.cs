@@ -153,7 +153,6 @@ namespace PixelLiner
 				return null;
 			}
 			PxlCharacter pre = OPxlChara [title];
-			pre.Destroy (false);
 			// Removal must come first, because loadCharacterASync rejects titles that are already
 			// registered.
 			OPxlChara.Remove (title);
@@ -164,6 +163,8 @@ namespace PixelLiner
 				OPxlChara [title] = pre;
 				return pre;
 			}
+			// The previous character is destroyed only once the new one has taken its title.
+			pre.Destroy (false);
 			return P;
 		}
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using PixelLiner;
 using PixelLiner.PixelLinerLib;
 using UnityEditor;
@@ -52,14 +53,20 @@ public class AnimatorTests
 		Anim.setPose("attack");
 		Frames(18);
 		Assert.True(Anim.poseIs("attack"));
+
+		// Without a restart the new pose's sequence plays on from the same frame index.
+		Anim.setPose("run", 0);
+		Assert.Same(Anim.getCurrentPose(), Anim.getCurrentSequence().pPose);
 	}
 
 	[Fact]
 	public void TheMaterialComesFromTheShaderWithTheFramesTexture()
 	{
 		PxlCharaAnimator Anim = Play("material", "run");
+		Anim.alpha = 0.5f;
 		Frames(1);
 		Material Mtr = Anim.GetComponent<MeshRenderer>().sharedMaterial;
+		Assert.Equal(new Color32(255, 255, 255, 127), (Color32)Mtr.GetColor("_Color"));
 		Assert.Same(Anim.getRendererMaterial(), Mtr);
 		Assert.Equal(PxlCharaAnimator.shader_default, Mtr.shader.name);
 		Assert.Same(Anim.getCurrentDrawnFrame().getImageTexture(), Mtr.mainTexture);
@@ -80,9 +87,11 @@ public class AnimatorTests
 		EditorGUILayout.edits["Default Aim"] = "LT";
 		EditorGUILayout.edits["Allow Pose Jump"] = false;
 		EditorGUILayout.edits["First Anim Title"] = "idle";
+		Undo.recorded.Clear();
 		new PxlCharaAnimatorEditor { target = Anim }.OnInspectorGUI();
 		new BasicAnimatorEditor { target = Anim }.OnInspectorGUI();
 		EditorGUILayout.edits.Clear();
+		Assert.Equal(new UnityEngine.Object[] { Anim, Anim }, Undo.recorded.Select(R => R.objectToUndo));
 		Assert.Equal(("inspected", "attack", AIM.LT, false, "idle"), (Anim.chara_title, Anim.pose_title, Anim.pose_aim, Anim.allow_pose_jump, Anim.firstAnimName));
 		Assert.Equal(new[] { "Material in MeshRenderer does not exists!" }, EditorGUILayout.helpBoxes);
 

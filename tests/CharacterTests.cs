@@ -34,6 +34,11 @@ public class CharacterTests
 		Assert.True(G.transform.position.x > 0.4f);
 		Engine.RunFrame(KeyCode.D, KeyCode.A);
 		Assert.Equal(AIM.L, Anim.pose_aim);
+		// The newest key wins for as long as it is held, whichever was held first.
+		Engine.RunFrame(KeyCode.A);
+		Engine.RunFrame(KeyCode.A, KeyCode.D);
+		Engine.RunFrame(KeyCode.A, KeyCode.D);
+		Assert.Equal(AIM.R, Anim.pose_aim);
 
 		Engine.RunFrame(KeyCode.W);
 		Assert.Equal("jump", Anim.pose_title);

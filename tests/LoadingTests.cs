@@ -38,6 +38,11 @@ public class LoadingTests
 		Assert.Same(Untitled, PxlsLoader.getPxlCharacter(Untitled.title));
 		PxlsWriter.RunUntil(Untitled.isLoadCompleted);
 		PxlsLoader.disposeCharacter(Untitled.title);
+
+		// Disposing destroys the textures made from the file's bytes.
+		Texture2D Tx = C.getImage("EDI1_0").get_I();
+		PxlsLoader.disposeCharacter("code");
+		Assert.True(Tx == null);
 	}
 
 	[Theory]

@@ -37,6 +37,9 @@ public class MeshTests
 
 		Assert.Same(M, F.getDrawnMesh(false, 16, -8));
 		Assert.Equal("1,-1.25 1,-0.25 2,-0.25 2,-1.25", Xy(M.vertices.Take(4).ToArray()));
+		// A rebuilt mesh keeps the offset that it was asked for.
+		F.getDrawnMesh(true, 16, -8);
+		Assert.Equal("1,-1.25 1,-0.25 2,-0.25 2,-1.25", Xy(M.vertices.Take(4).ToArray()));
 	}
 
 	[Fact]

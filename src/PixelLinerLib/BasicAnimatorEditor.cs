@@ -1,3 +1,4 @@
+#if UNITY_EDITOR
 using UnityEngine;
 using UnityEditor;
 using PixelLiner.PixelLinerLib;
@@ -10,9 +11,11 @@ namespace PixelLiner.PixelLinerLib
 		public override void OnInspectorGUI ()
 		{
 			BasicAnimator targetS = target as BasicAnimator;
+			Undo.RecordObject (targetS, "Edit BasicAnimator");
 
 			// Only this field is drawn. The default inspector is replaced.
 			targetS.firstAnimName = EditorGUILayout.TextField ("First Anim Title", targetS.firstAnimName);
 		}
 	}
 }
+#endif

@@ -78,9 +78,9 @@ namespace PixelLiner.PixelLinerLib
         /** 残りが count byte 以上あるかを確認する */
         private void requireAvailable(ulong count)
         {
-            ulong total = (ulong)this.bytes.Length;
-            // Checked against capacity rather than Length; the first test avoids the wraparound
-            // that count > total - position would otherwise hit when position is past the end.
+            ulong total = this.bytes_length;
+            // Checked against Length, not capacity; the first test avoids the wraparound that
+            // count > total - position would otherwise hit when position is past the end.
             if (this.position > total || count > total - this.position)
             {
                 throw new Exception(ERROR_EOF);
@@ -90,7 +90,7 @@ namespace PixelLiner.PixelLinerLib
         /** private */
         private int rbyte()
         {
-            if (this.position >= (uint)this.bytes.Length)
+            if (this.position >= this.bytes_length)
             {
                 throw new Exception(ERROR_EOF);
             }
@@ -122,7 +122,7 @@ namespace PixelLiner.PixelLinerLib
         /** 読み込み文字列を取得（1byte）符号なし */
         public byte readUByte()
         {
-            return this.bytes[this.position++];
+            return (byte)this.rbyte();
         }
 
         /** 読み込み文字列を取得（2byte） => short */
@@ -276,6 +276,7 @@ namespace PixelLiner.PixelLinerLib
         public string readMultiByte(int len, string encoding = "utf-8")
         {
             String ret;
+            this.requireAvailable((ulong)len);
             // The name must match exactly; any other value, including "UTF-8", decodes as ASCII.
             if (encoding == "utf-8")
             {

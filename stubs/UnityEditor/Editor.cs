@@ -29,6 +29,20 @@ namespace UnityEditor
 		}
 	}
 
+	/// <summary>
+	/// Keeps the objects recorded before a change, with the change's name, in order; nothing is
+	/// undone here.
+	/// </summary>
+	public static class Undo
+	{
+		public static List<(UnityEngine.Object objectToUndo, string name)> recorded = new List<(UnityEngine.Object, string)>();
+
+		public static void RecordObject(UnityEngine.Object objectToUndo, string name)
+		{
+			recorded.Add((objectToUndo, name));
+		}
+	}
+
 	public enum MessageType
 	{
 		Warning

@@ -8,6 +8,35 @@ namespace UnityEngine
 {
 	public class Object
 	{
+		private bool destroyed;
+
+		/// <summary>
+		/// From then on the object compares equal to null, as a destroyed object does in Unity.
+		/// </summary>
+		public static void Destroy(Object obj)
+		{
+			if (!(obj is null)) obj.destroyed = true;
+		}
+
+		public static bool operator ==(Object a, Object b)
+		{
+			return ReferenceEquals(a is null || a.destroyed ? null : a, b is null || b.destroyed ? null : b);
+		}
+
+		public static bool operator !=(Object a, Object b)
+		{
+			return !(a == b);
+		}
+
+		public override bool Equals(object other)
+		{
+			return base.Equals(other);
+		}
+
+		public override int GetHashCode()
+		{
+			return base.GetHashCode();
+		}
 	}
 
 	public class GameObject : Object
