@@ -25,22 +25,22 @@ namespace PixelLiner
 
 		public void readFromBytes(ByteArray Ba)
 		{
-			this.type = (int)Ba.readByte();
+			this.type = Ba.readByte();
 			// Second header byte is read and discarded to keep the stream aligned.
 			Ba.readByte();
-			uint num = Ba.readUnsignedInt();
+			uint count = Ba.readUnsignedInt();
 			// An existing point array is resized rather than replaced when data is read again.
 			if (this.APts == null)
 			{
-				this.APts = new Vector3[num];
+				this.APts = new Vector3[count];
 			}
 			else
 			{
-				Array.Resize<Vector3>(ref this.APts, (int)num);
+				Array.Resize<Vector3>(ref this.APts, (int)count);
 			}
-			for (uint num2 = 0U; num2 < num; num2 += 1U)
+			for (uint i = 0; i < count; i++)
 			{
-				this.APts[num2].Set(Ba.readFloat(), Ba.readFloat(), Ba.readFloat());
+				this.APts[i].Set(Ba.readFloat(), Ba.readFloat(), Ba.readFloat());
 			}
 		}
 
@@ -52,17 +52,17 @@ namespace PixelLiner
 			uint id = Ba.readUnsignedInt();
 			double id2 = Ba.readDouble();
 			string idString = PxlImage.getIdString(id, id2);
-			PxlImage pxlImage = Pc.getImage(idString);
-			if (pxlImage == null)
+			PxlImage Img = Pc.getImage(idString);
+			if (Img == null)
 			{
-				pxlImage = new PxlImage(Pc, idString);
-				pxlImage.type = 2;
-				Pc.assignImage(pxlImage);
+				Img = new PxlImage(Pc, idString);
+				Img.type = PxlImage.TYPE_VECTOR;
+				Pc.assignImage(Img);
 			}
-			PxlVectorData pxlVectorData = new PxlVectorData(pxlImage);
-			pxlVectorData.readFromBytes(Ba);
-			pxlImage.setVectorData(pxlVectorData);
-			return Ba.bytesAvailable != 0UL;
+			PxlVectorData VecData = new PxlVectorData(Img);
+			VecData.readFromBytes(Ba);
+			Img.setVectorData(VecData);
+			return Ba.bytesAvailable != 0;
 		}
 
 		/// <summary>
@@ -76,34 +76,34 @@ namespace PixelLiner
 				Cld.pathCount = 0;
 				return;
 			}
-			int num = 1;
-			int num2 = this.APts.Length;
-			for (int i = 1; i < num2; i++)
+			int paths = 1;
+			int len = this.APts.Length;
+			for (int i = 1; i < len; i++)
 			{
 				if (((int)this.APts[i].z & 1) != 0)
 				{
-					num++;
+					paths++;
 				}
 			}
-			Cld.pathCount = num;
-			int num3 = 0;
-			num = 0;
-			for (int i = 1; i <= num2; i++)
+			Cld.pathCount = paths;
+			int path_start = 0;
+			paths = 0;
+			for (int i = 1; i <= len; i++)
 			{
 				// i equal to the point count closes the last path.
-				if (i == num2 || ((int)this.APts[i].z & 1) != 0)
+				if (i == len || ((int)this.APts[i].z & 1) != 0)
 				{
-					Vector2[] array = new Vector2[i - num3];
-					for (int j = num3; j < i; j++)
+					Vector2[] APath = new Vector2[i - path_start];
+					for (int j = path_start; j < i; j++)
 					{
-						Vector2 vector = this.APts[j] / pixels_per_unit;
+						Vector2 pt = this.APts[j] / pixels_per_unit;
 						// Y is negated because the point data grows downward while Unity's y grows
 						// upward.
-						vector.y = vector.y * -1f;
-						array[j - num3] = vector;
+						pt.y = pt.y * -1f;
+						APath[j - path_start] = pt;
 					}
-					Cld.SetPath(num++, array);
-					num3 = i;
+					Cld.SetPath(paths++, APath);
+					path_start = i;
 				}
 			}
 		}
