@@ -13,7 +13,7 @@ namespace PixelLiner
 		public const int IMG_TYPE_NORMAL = 0;
 		public const int IMG_TYPE_PARTS = 1;
 
-		public int img_type = 0;
+		public int img_type = IMG_TYPE_NORMAL;
 		public int image_index = -1;
 
 		internal int margin;
@@ -21,7 +21,7 @@ namespace PixelLiner
 		internal PxlsImgAtlasUv[] Apos;
 
 		public PxlCharacter pChar;
-		private static PxlsImgAtlas[] AStackedLoding;
+		private static PxlsImgAtlas[] AStackedLoading;
 
 		public PxlsImgAtlas() { }
 
@@ -35,41 +35,41 @@ namespace PixelLiner
 			this.dispose();
 			// The stored byte is offset by 22; anything below 22 gives a negative type and the
 			// rest of the block is not read.
-			this.img_type = (int)Ba.readByte() - 22;
+			this.img_type = Ba.readByte() - 22;
 
 			this.pChar = _pChar;
 			if (this.img_type >= 0)
 			{
-				int num = (int)Ba.readUByte();
-				this.margin = (int)Ba.readUByte();
-				uint num2 = Ba.readUnsignedInt();
-				this.Apos = new PxlsImgAtlasUv[num2];
-				for (int i = 0; i < num2; i++)
+				int mode = Ba.readUByte();
+				this.margin = Ba.readUByte();
+				uint count = Ba.readUnsignedInt();
+				this.Apos = new PxlsImgAtlasUv[count];
+				for (int i = 0; i < count; i++)
 				{
-					uint num3 = Ba.readUnsignedInt();
-					double _id = Ba.readDouble();
-					PxlsImgAtlasUv pxlsImgAtlasUv = this.Apos[i] = new PxlsImgAtlasUv(num3, _id);
-					pxlsImgAtlasUv.x = (int)Ba.readUnsignedInt();
-					pxlsImgAtlasUv.y = (int)Ba.readUnsignedInt();
-					pxlsImgAtlasUv.width = (int)Ba.readUnsignedInt();
-					pxlsImgAtlasUv.height = (int)Ba.readUnsignedInt();
+					uint id = Ba.readUnsignedInt();
+					double id2 = Ba.readDouble();
+					PxlsImgAtlasUv Pos = this.Apos[i] = new PxlsImgAtlasUv(id, id2);
+					Pos.x = (int)Ba.readUnsignedInt();
+					Pos.y = (int)Ba.readUnsignedInt();
+					Pos.width = (int)Ba.readUnsignedInt();
+					Pos.height = (int)Ba.readUnsignedInt();
 				}
 				// Mode 1 takes the pixels from an external resource with only its size stored
 				// here; any other mode reads embedded PNG bytes of the given length.
-				if (num == 1)
+				if (mode == 1)
 				{
-					int _iw = (int)Ba.readUnsignedInt();
-					int _ih = (int)Ba.readUnsignedInt();
+					int width = (int)Ba.readUnsignedInt();
+					int height = (int)Ba.readUnsignedInt();
 
 					// pChar must be non-null on this path.
-					this.Image = this.pChar.loadExternalPngResource(this, _iw, _ih, null);
+					this.Image = this.pChar.loadExternalPngResource(this, width, height, null);
 				}
 				else
 				{
 					uint length = Ba.readUnsignedInt();
-					ByteArray Ba2 = new ByteArray(0U);
-					Ba.readBytes(Ba2, 0U, length);
-					Texture2D Tx = PxlImage.createFromPngRawData(Ba2);
+					ByteArray BaPng = new ByteArray(0);
+					Ba.readBytes(BaPng, 0, length);
+					Texture2D Tx = PxlImage.createFromPngRawData(BaPng);
 					this.Image = new PxlsTexture(Tx);
 				}
 				this.assignPxlImage();
@@ -86,40 +86,39 @@ namespace PixelLiner
 			{
 				return;
 			}
-			int num = this.Apos.Length;
-			Rect rect;
-			rect = default(Rect);
-			for (int i = 0; i < num; i++)
+			int c = this.Apos.Length;
+			Rect rect = default(Rect);
+			for (int i = 0; i < c; i++)
 			{
-				PxlsImgAtlasUv pxlsImgAtlasUv = this.Apos[i];
+				PxlsImgAtlasUv Pos = this.Apos[i];
 				// Images are shared by key across atlases; a new one is created and registered
 				// only when the character has none.
-				PxlImage pxlImage = this.pChar.getImage(pxlsImgAtlasUv.key);
-				if (pxlImage == null)
+				PxlImage Img = this.pChar.getImage(Pos.key);
+				if (Img == null)
 				{
-					pxlImage = new PxlImage(this.pChar, pxlsImgAtlasUv.key);
-					if (((this.img_type == 1) ? pxlImage.get_P() : pxlImage.get_I()) != null)
+					Img = new PxlImage(this.pChar, Pos.key);
+					if (((this.img_type == IMG_TYPE_PARTS) ? Img.get_P() : Img.get_I()) != null)
 					{
-						Debug.Log("イメージ指定の重複:" + pxlsImgAtlasUv.key);
+						Debug.Log("イメージ指定の重複:" + Pos.key);
 					}
-					this.pChar.assignImage(pxlImage);
+					this.pChar.assignImage(Img);
 				}
 				// The margin is trimmed from every side, e.g. a 20x20 region with margin 2 becomes
 				// 16x16 starting 2 pixels in.
-				rect.x = (float)(pxlsImgAtlasUv.x + this.margin);
-				rect.y = (float)(pxlsImgAtlasUv.y + this.margin);
-				rect.width = (float)(pxlsImgAtlasUv.width - this.margin * 2);
-				rect.height = (float)(pxlsImgAtlasUv.height - this.margin * 2);
+				rect.x = Pos.x + this.margin;
+				rect.y = Pos.y + this.margin;
+				rect.width = Pos.width - this.margin * 2;
+				rect.height = Pos.height - this.margin * 2;
 				// Flips y from top-down to bottom-up using the input height, e.g. y 10, height 16
 				// on a 256 image gives 230.
-				rect.y = (float)this.Image.input_height - (rect.y + rect.height);
-				if (this.img_type == 1)
+				rect.y = this.Image.input_height - (rect.y + rect.height);
+				if (this.img_type == IMG_TYPE_PARTS)
 				{
-					pxlImage.set_P(this, rect);
+					Img.set_P(this, rect);
 				}
 				else
 				{
-					pxlImage.set_I(this, rect);
+					Img.set_I(this, rect);
 				}
 			}
 		}
@@ -130,20 +129,20 @@ namespace PixelLiner
 		/// </summary>
 		public static void readFromBytesStack(ByteArray Ba, PxlCharacter _pChar = null)
 		{
-			if (PxlsImgAtlas.AStackedLoding == null)
+			if (PxlsImgAtlas.AStackedLoading == null)
 			{
-				PxlsImgAtlas.AStackedLoding = new PxlsImgAtlas[0];
+				PxlsImgAtlas.AStackedLoading = new PxlsImgAtlas[0];
 			}
-			PxlsImgAtlas pxlsImgAtlas = new PxlsImgAtlas();
-			int num = PxlsImgAtlas.AStackedLoding.Length;
-			Array.Resize<PxlsImgAtlas>(ref PxlsImgAtlas.AStackedLoding, num + 1);
-			PxlsImgAtlas.AStackedLoding[num] = pxlsImgAtlas;
-			pxlsImgAtlas.readFromBytes(Ba, _pChar);
+			PxlsImgAtlas Atlas = new PxlsImgAtlas();
+			int c = PxlsImgAtlas.AStackedLoading.Length;
+			Array.Resize<PxlsImgAtlas>(ref PxlsImgAtlas.AStackedLoading, c + 1);
+			PxlsImgAtlas.AStackedLoading[c] = Atlas;
+			Atlas.readFromBytes(Ba, _pChar);
 		}
 
 		public static void clearLoadingStack()
 		{
-			PxlsImgAtlas.AStackedLoding = null;
+			PxlsImgAtlas.AStackedLoading = null;
 		}
 
 		public int source_width {
@@ -191,12 +190,12 @@ namespace PixelLiner
 		/// </summary>
 		public static uint calcReso(uint v)
 		{
-			uint num = 1u;
-			while (v > num)
+			uint reso = 1;
+			while (v > reso)
 			{
-				num <<= 1;
+				reso <<= 1;
 			}
-			return num;
+			return reso;
 		}
 
 		/// <summary>
@@ -205,8 +204,8 @@ namespace PixelLiner
 		/// </summary>
 		public static uint Pow(uint v, int n = 2)
 		{
-			uint num = v;
-			for (v = 1u; (n = n - 1) >= 0; v *= num)
+			uint factor = v;
+			for (v = 1; (n = n - 1) >= 0; v *= factor)
 			{
 			}
 			return v;

@@ -70,11 +70,11 @@ namespace PixelLiner
 		}
 
 		public bool isCovering(PxlsImgAtlasUv D, float _extend = 0f) {
-			return MathUtil.isCovering((float)this.x, (float)this.right, (float)D.x, (float)D.right, _extend) && MathUtil.isCovering((float)this.y, (float)this.bottom, (float)D.y, (float)D.bottom, _extend);
+			return MathUtil.isCovering(this.x, this.right, D.x, D.right, _extend) && MathUtil.isCovering(this.y, this.bottom, D.y, D.bottom, _extend);
 		}
 
 		public bool isContaining(PxlsImgAtlasUv D, float _extend = 0f) {
-			return MathUtil.isContaining((float)this.x, (float)this.right, (float)D.x, (float)D.right, _extend) && MathUtil.isContaining((float)this.y, (float)this.bottom, (float)D.y, (float)D.bottom, _extend);
+			return MathUtil.isContaining(this.x, this.right, D.x, D.right, _extend) && MathUtil.isContaining(this.y, this.bottom, D.y, D.bottom, _extend);
 		}
 	}
 
