@@ -197,7 +197,7 @@ namespace PixelLiner
 						if (deny_overload && getPxlCharacter (T.title) != null) {
 							Debug.Log ("Character \"" + T.title + "\" already loaded");
 						} else if (T.assetFile != null) {
-							PxlCharacter pxlCharacter = loadCharacterASync (T.title, T.assetFile, T.ExternalPng, this.pixelsPerUnit, this.autoFlipX);
+							loadCharacterASync (T.title, T.assetFile, T.ExternalPng, this.pixelsPerUnit, this.autoFlipX);
 						} else {
 							Debug.Log ("Asset file \"" + T.title + "\" does not exists on resources");
 						}

@@ -120,7 +120,7 @@ namespace PixelLiner
 			this.input_height_ = _ih;
 			if (this.source_width != 0 && this.source_height != 0)
 			{
-				this.scale = (float)this.input_width_ / (float)this.source_width;
+				this.scale = (float)this.input_width_ / this.source_width;
 			}
 			return this;
 		}
@@ -138,7 +138,7 @@ namespace PixelLiner
 				this.source_height = this.Image.height;
 				if (this.input_width_ != 0 && this.input_height_ != 0)
 				{
-					this.scale = (float)this.input_width_ / (float)this.source_width;
+					this.scale = (float)this.input_width_ / this.source_width;
 				}
 			}
 			return this.Image;
@@ -148,7 +148,7 @@ namespace PixelLiner
 		{
 			// A negative num leaves the suffix bare, e.g. "a.bytes.texture_" versus
 			// "a.bytes.texture_3".
-			return pxls_path + ".bytes.texture_" + ((num < 0) ? "" : (num.ToString() + ""));
+			return pxls_path + ".bytes.texture_" + ((num < 0) ? "" : num.ToString());
 		}
 
 		public static PxlsTexture[] ConvertTextureArray(Texture2D[] ATx)
@@ -157,13 +157,13 @@ namespace PixelLiner
 			{
 				return null;
 			}
-			int num = ATx.Length;
-			PxlsTexture[] array = new PxlsTexture[num];
-			for (int i = 0; i < num; i++)
+			int c = ATx.Length;
+			PxlsTexture[] ATxEm = new PxlsTexture[c];
+			for (int i = 0; i < c; i++)
 			{
-				array[i] = new PxlsTexture(ATx[i]);
+				ATxEm[i] = new PxlsTexture(ATx[i]);
 			}
-			return array;
+			return ATxEm;
 		}
 	}
 }

@@ -53,7 +53,6 @@ namespace PixelLiner.PixelLinerLib
             this.bytes = new byte[_bytes.Length];
             this.bytes_length = (ulong)this.bytes.Length;
             Array.Copy(_bytes, 0, this.bytes, 0, _bytes.Length);
-            if (Arev == null) Arev = new byte[8];
             if (position_set_to_foot) this.position = this.bytes_length;
         }
 
@@ -101,15 +100,13 @@ namespace PixelLiner.PixelLinerLib
         public bool readBoolean()
         {
             // Any nonzero byte reads as true.
-            bool ret = this.rbyte() == 0 ? false : true;
-            return ret;
+            return this.rbyte() == 0 ? false : true;
         }
 
         /** 読み込み文字列を取得（1byte） => char */
         public char readChar()
         {
-            char ret = (char)this.rbyte();
-            return ret;
+            return (char)this.rbyte();
         }
 
         /** 読み込み文字列を取得（1byte） */
@@ -191,8 +188,7 @@ namespace PixelLiner.PixelLinerLib
             Arev[2] = (byte)this.rbyte();
             Arev[1] = (byte)this.rbyte();
             Arev[0] = (byte)this.rbyte();
-            float ret = BitConverter.ToSingle(Arev, 0);
-            return ret;
+            return BitConverter.ToSingle(Arev, 0);
         }
 
         /** 読み込み文字列を取得（8byte） => double */
@@ -206,8 +202,7 @@ namespace PixelLiner.PixelLinerLib
             Arev[2] = (byte)this.rbyte();
             Arev[1] = (byte)this.rbyte();
             Arev[0] = (byte)this.rbyte();
-            double ret = BitConverter.ToDouble(Arev, 0);
-            return ret;
+            return BitConverter.ToDouble(Arev, 0);
         }
 
         /** 日付(秒ベース) */
@@ -296,24 +291,20 @@ namespace PixelLiner.PixelLinerLib
         public string readPascalString(string encoding = "utf-8")
         {
             byte len;
-            string ret;
             len = this.readUByte();
             // A 1-byte prefix limits the text to 255 encoded bytes; a zero length returns an empty
             // string without touching the data.
             if (len == 0) return "";
-            ret = this.readMultiByte(len, encoding);
-            return ret;
+            return this.readMultiByte(len, encoding);
         }
 
         /** 文字列を読み込む(先頭2byteに読み込む長さをushort形式で持つ) */
         public string readString(string encoding = "utf-8")
         {
             ushort len;
-            string ret;
             len = this.readUShort();
             if (len == 0) return "";
-            ret = this.readMultiByte(len, encoding);
-            return ret;
+            return this.readMultiByte(len, encoding);
         }
 
         /** bytesを ByteArray にコピー */
@@ -407,7 +398,7 @@ namespace PixelLiner.PixelLinerLib
             // Checks the stated length against what remains before allocating, so a bad length
             // fails with ERROR_EOF instead of a large allocation.
             this.requireAvailable(item_num);
-            ByteArray O = new ByteArray((uint)item_num);
+            ByteArray O = new ByteArray(item_num);
             this.readBytes(O, 0, item_num);
             return O;
         }
@@ -427,7 +418,7 @@ namespace PixelLiner.PixelLinerLib
             byte shift;
             shift = (byte)this.readByte();
             this.requireAvailable(item_num);
-            ByteArray O = new ByteArray((uint)item_num);
+            ByteArray O = new ByteArray(item_num);
             // The constructor leaves Length at 0; this sets it to item_num so the result can be
             // read.
             O.alloc(item_num, true);
@@ -617,7 +608,7 @@ namespace PixelLiner.PixelLinerLib
                 }
                 // Cut to 255 bytes so the length fits the 1-byte prefix.
                 if (b.Length > 255) Array.Resize(ref b, 255);
-                this.writeByte((ushort)b.Length);
+                this.writeByte(b.Length);
                 this.writeBytes(b);
             }
         }
@@ -646,7 +637,7 @@ namespace PixelLiner.PixelLinerLib
             int cnt = data.Length;
             for (i = 0; i < cnt; i++)
             {
-                this.writeByte((int)data[i]);
+                this.writeByte(data[i]);
             }
         }
 
@@ -656,7 +647,7 @@ namespace PixelLiner.PixelLinerLib
             int i;
             for (i = data.Length - 1; i >= 0; i--)
             {
-                this.writeByte((int)data[i]);
+                this.writeByte(data[i]);
             }
         }
 
@@ -669,7 +660,7 @@ namespace PixelLiner.PixelLinerLib
             src_length += src_start;
             for (int i = src_start; i < src_length; i++)
             {
-                this.writeByte((int)Src.bytes[i]);
+                this.writeByte(Src.bytes[i]);
             }
         }
 
@@ -694,8 +685,7 @@ namespace PixelLiner.PixelLinerLib
             writeUShort((ushort)length);
             for (int i = 0; i < length; i++)
             {
-                string key;
-                this.writeString(key = keys[i], "utf-8");
+                this.writeString(keys[i], "utf-8");
                 this.writeInt(O[keys[i]]);
             }
         }
@@ -706,8 +696,7 @@ namespace PixelLiner.PixelLinerLib
             writeUShort((ushort)length);
             for (int i = 0; i < length; i++)
             {
-                string key;
-                this.writeString(key = keys[i], "utf-8");
+                this.writeString(keys[i], "utf-8");
                 this.writeByte(O[keys[i]]);
             }
         }
