@@ -502,13 +502,13 @@ namespace PixelLiner
                             if (load_pose_count > 0)
                             {
                                 load_pose_count--;
-                                PxlPose pxlPose_ = new PxlPose(this);
+                                PxlPose Pose = new PxlPose(this);
                                 // Poses whose reading fails are skipped without an error; only
                                 // successful ones are added.
-                                if (pxlPose_.readFromBytes(BaS))
+                                if (Pose.readFromBytes(BaS))
                                 {
                                     Array.Resize(ref APose, APose.Length + 1);
-                                    APose[APose.Length - 1] = pxlPose_;
+                                    APose[APose.Length - 1] = Pose;
                                 }
                             }
                             else
@@ -633,7 +633,6 @@ namespace PixelLiner
             int pxltx_c = AExternalTexture.Length;
             for (int pxltx_i = 0; pxltx_i < pxltx_c; pxltx_i++)
             {
-                PxlsTexture TxEm = AExternalTexture[pxltx_i];
                 // Calls Unload(true) on every entry, so each slot must hold a texture; a null slot
                 // would throw.
                 AExternalTexture[pxltx_i].Unload(true);

@@ -116,10 +116,10 @@ namespace PixelLiner
             uint u = BaBase.readUnsignedInt();
             BaBase.readBytes(BaTmp, 0, u);
 
-            int FrameCast;
+            int vers;
             try
             {
-                FrameCast = BaTmp.readByte();
+                vers = BaTmp.readByte();
                 crf60 = BaTmp.readShort();
                 name = BaTmp.readString("utf-8");
                 // Reads one optional trailing byte when present; its value is not used.
@@ -140,7 +140,7 @@ namespace PixelLiner
             for (int a = 0; a < s; a++)
             {
                 PxlLayer LNew = new PxlLayer(this);
-                if (LNew.readFromBytes(BaBase, FrameCast))
+                if (LNew.readFromBytes(BaBase, vers))
                 {
                     ALay[i++] = LNew;
                 }

@@ -107,7 +107,7 @@ namespace PixelLiner
             }
 
             // Read only to move past the byte; the value is not used.
-            int index_ = Cd.readByte();
+            Cd.readByte();
             id = Cd.readUnsignedInt();
             id2 = Cd.readDouble();
 
@@ -118,9 +118,9 @@ namespace PixelLiner
                 // A length of 0 means there is no colour image; RectIUv stays as it is.
                 if (i32 != 0)
                 {
-                    ByteArray Stz = new ByteArray(0);
-                    Cd.readBytes(Stz, 0, i32);
-                    I = createFromPngRawData(Stz);
+                    ByteArray BaPng = new ByteArray(0);
+                    Cd.readBytes(BaPng, 0, i32);
+                    I = createFromPngRawData(BaPng);
                     RectIUv.Set(0, 0, 1f, 1f);
                 }
 
@@ -128,10 +128,10 @@ namespace PixelLiner
                 i32 = Cd.readUnsignedInt();
                 if (i32 != 0)
                 {
-                    ByteArray ByS = new ByteArray(0);
-                    Cd.readBytes(ByS, 0, i32);
+                    ByteArray BaPng = new ByteArray(0);
+                    Cd.readBytes(BaPng, 0, i32);
 
-                    P = createFromPngRawData(ByS);
+                    P = createFromPngRawData(BaPng);
                     RectPUv.Set(0, 0, 1f, 1f);
                 }
             }
@@ -166,8 +166,7 @@ namespace PixelLiner
 
         public static string getIdString(uint id, double id2)
         {
-            string res = "EDI" + id.ToString("x") + "_" + id2.ToString();
-            return res;
+            return "EDI" + id.ToString("x") + "_" + id2.ToString();
         }
 
         /** タイプを返す */

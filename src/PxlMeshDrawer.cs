@@ -210,8 +210,8 @@ namespace PixelLiner {
 				float layerh	= Mathf.Round(sourceh * RectUv.height);
 				return this.RectBL( x - (int)(layerw *.5f), y + (int)(layerh * .5f) - layerh, layerw, layerh, Matrix4x4.identity);
 			}else {
-				float layerw	= (sourcew * RectUv.width)*1;
-				float layerh	= (sourceh * RectUv.height)*1;
+				float layerw	= sourcew * RectUv.width;
+				float layerh	= sourceh * RectUv.height;
 				float ppu		= this.SourceFrame.pChar.pixelsPerUnit;
 
 				Matrix4x4 Mtrx	= Matrix4x4.Scale( new Vector3( scalex, scaley, 1));

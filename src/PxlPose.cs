@@ -44,7 +44,7 @@ namespace PixelLiner {
 
 		public PxlPose( PxlCharacter _pChar) {
 			pChar = _pChar;
-			ASq	= new PxlSequence[8];
+			ASq	= new PxlSequence[AIM_MAX];
 		}
 
 		/**aim, 0=L, 2=R, 1=T, 3=B, 4=LT, 5=TR, 6=BL, 7=RB*/
@@ -142,7 +142,7 @@ namespace PixelLiner {
 			uint aim;
 			int i = -1;
 			// i is the first aim present before filling, used as the final fallback.
-			for( aim=0; aim<8; aim++) {
+			for( aim=0; aim<AIM_MAX; aim++) {
 				if ( ASq[ aim] != null) { i=(int)aim; break; }
 			}
 
@@ -291,14 +291,14 @@ namespace PixelLiner {
 		 * このポーズ数で使う画像枚数はすくなくとも、Framesの合計値
 		 */
 		public int countFrames( bool include_flip=false) {
-			int todo = 0;
+			int count = 0;
 			for( int i=0; i < AIM_MAX; i++) {
 				if(isValidAim(i))
 				if(include_flip || !isFlipped(i)) {
-					todo += ASq[i].countFrames();
+					count += ASq[i].countFrames();
 				}
 			}
-			return todo;
+			return count;
 		}
 
 		public override string ToString() {

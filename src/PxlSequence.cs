@@ -70,8 +70,8 @@ namespace PixelLiner {
 
 		/** Cs に この Pose で使用する画像の、Frame 配列を入れる */
 		public int ListupFrames( PxlFrame[] _AFrame, int j) {
-			int todo = countFrames();
-			for( int i = 0; i < todo; i++) {
+			int count = countFrames();
+			for( int i = 0; i < count; i++) {
 				_AFrame[ j ++] = AFrm[i];
 			}
 			return j;

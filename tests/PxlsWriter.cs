@@ -1,4 +1,4 @@
-// Writes .pxls bytes in the layout that PxlCharacter reads (shared/PLAN.md), built on ByteArray's
+// Writes .pxls bytes in the layout that PxlCharacter reads, built on ByteArray's
 // writers, with blank PNGs; and runs the stand-in's frames until a character is loaded.
 using System;
 using System.IO;
