@@ -210,8 +210,8 @@ namespace PixelLiner
         /// <returns></returns>
         public PxlPose getPose(int i)
         {
-            // MathUtil.IsBetween is given 0, i and the array length; out-of-range indices return null instead
-            // of throwing.
+            // MathUtil.IsBetween is given 0, i and the array length; out-of-range indices return
+            // null instead of throwing.
             return MathUtil.IsBetween(0, i, APose.Length) ? APose[i] : null;
         }
 
